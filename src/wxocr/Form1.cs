@@ -201,7 +201,7 @@ namespace wxocr
         /// the connection. The bytes carry no length prefix or terminator, so the message ends when
         /// the using block closes the pipe. Errors are only written to the console.
         /// </summary>
-        private  static async void sendData(string message)
+        private  static void sendData(string message)
         {
             try
             {
@@ -209,11 +209,11 @@ namespace wxocr
                 using (var pipeClient = new NamedPipeClientStream(".", "MyDataPipezy", PipeDirection.InOut))
                 {
                     // 设置连接超时时间
-                    await pipeClient.ConnectAsync(5000); // 5 秒超时
+                    pipeClient.Connect(5000); // 5 秒超时
 
                     // 发送数据
                     byte[] data = Encoding.UTF8.GetBytes(message);
-                    await pipeClient.WriteAsync(data, 0, data.Length);
+                    pipeClient.Write(data, 0, data.Length);
 
                     Console.WriteLine($"数据已发送");
                 }
