@@ -17,6 +17,7 @@ namespace wxocr.Tests
         private readonly string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly NamedPipeServerStream server = new NamedPipeServerStream("MyDataPipezy", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         private static readonly string WxocrExe = $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wxocr.exe")}\"";
+        private string libraries = Path.Combine(Stubs, "bin");
         private Process picture;
         private Process program;
 
@@ -53,7 +54,7 @@ namespace wxocr.Tests
             {
                 info.EnvironmentVariables["HOME"] = home;
                 info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                info.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Stubs, "bin");
+                info.EnvironmentVariables["LD_LIBRARY_PATH"] = libraries;
             }
             return Process.Start(info);
         }
@@ -114,6 +115,14 @@ namespace wxocr.Tests
             Start("xdotool", "key Escape");
             Assert.True(program.WaitForExit(30000));
             Assert.False(connected.IsCompleted);
+        }
+
+        // As on Windows 7, which has no shcore.dll: the program still starts.
+        [Fact]
+        public void StartsWithoutDpiLibrary()
+        {
+            libraries = home;
+            EscapeEndsWithoutSending();
         }
     }
 }

@@ -37,7 +37,7 @@ namespace wxocr
         );
 
         /// <summary>
-        /// Reached only when the recognition attempt did not throw.
+        /// Called once wechat_ocr has returned, even when reading its result throws.
         /// </summary>
         [DllImport("wcocr.dll", EntryPoint = "stop_ocr", CallingConvention = CallingConvention.Cdecl)]
         public static extern void stop_ocr();
@@ -111,6 +111,7 @@ namespace wxocr
                     // The file name is fixed, so each run overwrites the previous image; the
                     // finally block deletes it whether recognition succeeds or throws.
                     string imagePath = Path.Combine(Path.GetTempPath(), "temp_screenshot.png");
+                    bool ocrCalled = false;
 
                     try
                     {
@@ -123,6 +124,7 @@ namespace wxocr
                         // The result is read right after this returns, so only text the callback
                         // delivered before the return is used.
                         bool ocrStarted = wechat_ocr(ocrExePath, wechatInstallDir, imagePath, setResult);
+                        ocrCalled = true;
 
                         if (ocrStarted)
                         {
@@ -166,15 +168,19 @@ namespace wxocr
                                 }
                             }
                         }
-
-                        // 停止OCR服务
-                        stop_ocr();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Console.WriteLine($"错误: {ex.Message}");
                     }
                     finally
                     {
+                        // 停止OCR服务
+                        if (ocrCalled)
+                        {
+                            stop_ocr();
+                        }
+
                         // 清理临时文件
                         if (File.Exists(imagePath))
                         {

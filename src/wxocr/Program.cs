@@ -19,10 +19,20 @@ namespace wxocr
         private static void Main()
         {
             // Per-monitor awareness is set before any window is created, so screen coordinates are
-            // physical pixels; the returned HRESULT is ignored.
+            // physical pixels; the returned HRESULT is ignored. Before Windows 8.1 the library or
+            // its entry point is missing, and the program goes on without it.
             if (Environment.OSVersion.Version.Major >= 6)
             {
-                SetProcessDpiAwareness(ProcessDpiAwareness.ProcessPerMonitorDpiAware);
+                try
+                {
+                    SetProcessDpiAwareness(ProcessDpiAwareness.ProcessPerMonitorDpiAware);
+                }
+                catch (DllNotFoundException)
+                {
+                }
+                catch (EntryPointNotFoundException)
+                {
+                }
             }
 
             Application.EnableVisualStyles();
