@@ -95,7 +95,6 @@ namespace wxocr
             var paths = WeChatPathResolver.GetWeChatPaths();
             var ocrExePath = paths.OcrExePath;
             var wechatInstallDir = paths.InstallDir;
-            var versionPrefix = paths.VersionPrefix;
 
             // Without both the OCR component path and the install folder nothing runs, and the
             // method returns with no message.
@@ -221,7 +220,7 @@ namespace wxocr
                     byte[] data = Encoding.UTF8.GetBytes(message);
                     pipeClient.Write(data, 0, data.Length);
 
-                    Console.WriteLine($"数据已发送");
+                    Console.WriteLine("数据已发送");
                 }
             }
             catch (Exception ex)
