@@ -61,7 +61,7 @@ int wechat_ocr(const void *ocr_exe, const void *wechat_dir, const char *imgfn, s
     size_t len = 0, cap = 0;
     append(&buf, &len, &cap, "{\"errcode\":0,\"imgpath\":\"", 0);
     append(&buf, &len, &cap, imgfn, 1);
-    snprintf(num, sizeof num, "\",\"width\":%d,\"height\":%d,\"ocr_response\":[", (int)pixGetWidth(pix), (int)pixGetHeight(pix));
+    snprintf(num, sizeof num, "\",\"width\":%d,\"height\":%d,\"ocr_response\":[", pixGetWidth(pix), pixGetHeight(pix));
     append(&buf, &len, &cap, num, 0);
 
     TessResultIterator *it = TessBaseAPIGetIterator(engine);
